@@ -76,6 +76,64 @@ namespace BrariRia.Net.LibDataChannel
         Closed      = 5
     }
 
+    internal enum RtcLogLevel : Int32
+    {
+        None    = 0,
+        Fatal   = 1,
+        Error   = 2,
+        Warning = 3,
+        Info    = 4,
+        Debug   = 5,
+        Verbose = 6
+    }
+
+    internal enum RtcTransportPolicy : Int32
+    {
+        All   = 0,
+        Relay = 1
+    }
+
+    internal enum RtcIceState : Int32
+    {
+        New          = 0,
+        Checking     = 1,
+        Connected    = 2,
+        Completed    = 3,
+        Failed       = 4,
+        Disconnected = 5,
+        Closed       = 6
+    }
+
+    internal enum RtcGatheringState : Int32
+    {
+        New        = 0,
+        InProgress = 1,
+        Complete   = 2
+    }
+
+    internal enum RtcSignalingState : Int32
+    {
+        Stable             = 0,
+        HaveLocalOffer     = 1,
+        HaveRemoteOffer    = 2,
+        HaveLocalPranswer  = 3,
+        HaveRemotePranswer = 4
+    }
+
+    internal enum RtcNalUnitSeparator : Int32
+    {
+        Length             = 0,
+        LongStartSequence  = 1,
+        ShortStartSequence = 2,
+        StartSequence      = 3
+    }
+
+    internal enum RtcObuPacketization : Int32
+    {
+        PacketizedObu          = 0,
+        PacketizedTemporalUnit = 1
+    }
+
     #endregion
 
     #region Structures
@@ -155,6 +213,169 @@ namespace BrariRia.Net.LibDataChannel
         public UInt16 stream;
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcReliability
+    {
+        [MarshalAs(UnmanagedType.I1)]
+        public Boolean unordered;
+
+        [MarshalAs(UnmanagedType.I1)]
+        public Boolean unreliable;
+
+        public UInt32 maxPacketLifeTime;
+
+        public UInt32 maxRetransmits;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcTrackInit
+    {
+        public RtcDirection direction;
+
+        public RtcCodec codec;
+
+        public Int32 payloadType;
+
+        public UInt32 ssrc;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String mid;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String name;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String msid;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String trackId;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String profile;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcPacketizerInit
+    {
+        public UInt32 ssrc;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String cname;
+
+        public Byte payloadType;
+
+        public UInt32 clockRate;
+
+        public UInt16 sequenceNumber;
+
+        public UInt32 timestamp;
+
+        public UInt16 maxFragmentSize;
+
+        public RtcNalUnitSeparator nalSeparator;
+
+        public RtcObuPacketization obuPacketization;
+
+        public Byte playoutDelayId;
+
+        public UInt16 playoutDelayMin;
+
+        public UInt16 playoutDelayMax;
+
+        public Byte colorSpaceId;
+
+        public Byte colorChromaSitingHorz;
+
+        public Byte colorChromaSitingVert;
+
+        public Byte colorRange;
+
+        public Byte colorPrimaries;
+
+        public Byte colorTransfer;
+
+        public Byte colorMatrix;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcWsConfiguration
+    {
+        [MarshalAs(UnmanagedType.I1)]
+        public Boolean disableTlsVerification;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String proxyServer;
+
+        /// <summary>
+        /// Points to native memory holding protocolsCount UTF-8 string pointers, as iceServers in
+        /// RtcConfiguration.
+        /// </summary>
+        public IntPtr protocols;
+
+        public Int32 protocolsCount;
+
+        public Int32 connectionTimeoutMs;
+
+        public Int32 pingIntervalMs;
+
+        public Int32 maxOutstandingPings;
+
+        public Int32 maxMessageSize;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcWsServerConfiguration
+    {
+        public UInt16 port;
+
+        [MarshalAs(UnmanagedType.I1)]
+        public Boolean enableTls;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String certificatePemFile;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String keyPemFile;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String keyPemPass;
+
+        [MarshalAs(UnmanagedType.LPUTF8Str)]
+        public String bindAddress;
+
+        public Int32 connectionTimeoutMs;
+
+        public Int32 maxMessageSize;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct RtcSctpSettings
+    {
+        public Int32 recvBufferSize;
+
+        public Int32 sendBufferSize;
+
+        public Int32 maxChunksOnQueue;
+
+        public Int32 initialCongestionWindow;
+
+        public Int32 maxBurst;
+
+        public Int32 congestionControlModule;
+
+        public Int32 delayedSackTimeMs;
+
+        public Int32 minRetransmitTimeoutMs;
+
+        public Int32 maxRetransmitTimeoutMs;
+
+        public Int32 initialRetransmitTimeoutMs;
+
+        public Int32 maxRetransmitAttempts;
+
+        public Int32 heartbeatIntervalMs;
+    }
+
     #endregion
 
     #region Delegates
@@ -207,6 +428,40 @@ namespace BrariRia.Net.LibDataChannel
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void RtcAvailableCallback(Int32 id, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcLogCallback(RtcLogLevel level, IntPtr message);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcStateChangeCallback(Int32 pc, RtcConnectionState state, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcIceStateChangeCallback(Int32 pc, RtcIceState state, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcGatheringStateCallback(Int32 pc, RtcGatheringState state, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcSignalingStateCallback(Int32 pc, RtcSignalingState state, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcTrackCallback(Int32 pc, Int32 tr, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate IntPtr RtcInterceptorCallback(
+        Int32 pc,
+        IntPtr message,
+        Int32 size,
+        IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcPliHandlerCallback(Int32 tr, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcRembHandlerCallback(Int32 tr, UInt32 bitrate, IntPtr ptr);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal delegate void RtcWebSocketClientCallback(Int32 wsserver, Int32 ws, IntPtr ptr);
 
     #endregion
 }
