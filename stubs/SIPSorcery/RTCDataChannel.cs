@@ -88,15 +88,13 @@ namespace SIPSorcery.Net
             IsLocal = isLocal;
         }
 
-        /// <summary>
-        /// Bytes sent on a channel that is not open are dropped.
-        /// </summary>
         public void send(byte[] data)
         {
-            if (readyState == RTCDataChannelState.open)
+            if (readyState != RTCDataChannelState.open)
             {
-                _pc.SendFrame(MessageFrame, StreamId, data);
+                throw new InvalidOperationException($"data channel {label} is {readyState}, not open.");
             }
+            _pc.SendFrame(MessageFrame, StreamId, data);
         }
 
         public void close()
