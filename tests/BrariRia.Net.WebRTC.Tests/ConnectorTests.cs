@@ -117,7 +117,7 @@ namespace BrariRia.Net.WebRTC.Tests
 
             Assert.True(Saw("closed api:1"));
             Assert.True(Saw("connection closed"));
-            Assert.True(SpinWait.SpinUntil(() => remoteEnd.readyState == RTCDataChannelState.closed, Timeout));
+            Assert.True(SpinWait.SpinUntil(() => remoteEnd?.readyState == RTCDataChannelState.closed, Timeout));
             Assert.Equal(RTCPeerConnectionState.closed, _connector.PeerConnectionState);
             Assert.Equal(RTCSignalingState.closed, _connector.SignalState);
             _connector.Disconnect();
