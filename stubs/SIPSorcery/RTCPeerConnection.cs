@@ -236,7 +236,7 @@ namespace SIPSorcery.Net
             List<RTCDataChannel> channels;
             lock (_lock)
             {
-                channels = _dataChannels.Where(channel => channel.IsLocal).ToList();
+                channels = _dataChannels.Where(channel => channel.IsLocal && channel.readyState == RTCDataChannelState.connecting).ToList();
             }
             channels.ForEach(channel => channel.Open(NextStreamId()));
         }

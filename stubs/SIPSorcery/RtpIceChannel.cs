@@ -106,6 +106,7 @@ namespace SIPSorcery.Net
         private UdpClient _socket;
         private bool _closed;
         private ChecklistEntry _checkEntry;
+        private IPEndPoint _remoteEndPoint;
 
         internal readonly string LocalUfrag = Guid.NewGuid().ToString("N").Substring(0, 8);
         internal readonly string LocalPwd = Guid.NewGuid().ToString("N").Substring(0, 24);
@@ -191,7 +192,11 @@ namespace SIPSorcery.Net
         {
             lock (_lock)
             {
-                RemoteCandidate ??= candidate;
+                if (RemoteCandidate == null)
+                {
+                    RemoteCandidate = candidate;
+                    _remoteEndPoint = new IPEndPoint(IPAddress.Parse(candidate.address), candidate.port);
+                }
             }
             TryStartChecks();
         }
@@ -216,7 +221,6 @@ namespace SIPSorcery.Net
 
         private async Task RunChecks()
         {
-            var remote = new IPEndPoint(IPAddress.Parse(_checkEntry.RemoteCandidate.address), _checkEntry.RemoteCandidate.port);
             var request = new STUNMessage(false, RemoteUfrag + ":" + LocalUfrag);
             var elapsed = Stopwatch.StartNew();
             while (NominatedEntry == null && !_closed)
@@ -227,7 +231,7 @@ namespace SIPSorcery.Net
                     return;
                 }
                 _checkEntry.ChecksSent++;
-                Send(request, remote);
+                Send(request, _remoteEndPoint);
                 await Task.Delay(CheckIntervalMs);
             }
         }
@@ -248,7 +252,7 @@ namespace SIPSorcery.Net
             lock (_lock)
             {
                 socket = _socket;
-                remote ??= RemoteCandidate == null ? null : new IPEndPoint(IPAddress.Parse(RemoteCandidate.address), RemoteCandidate.port);
+                remote ??= _remoteEndPoint;
             }
             if (socket == null || remote == null)
             {
