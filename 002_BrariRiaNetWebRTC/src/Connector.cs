@@ -87,8 +87,11 @@ namespace BrariRia.Net.WebRTC
         public async Task Connect(List<RTCIceServer> iceServers)
         {
             Logger.Info("connecting rtc peer connection...");
-            // Restarted here so the gathering summary measures elapsed time from this call.
+            // Restarted and reset here so the gathering summary measures elapsed time and counts
+            // from this call.
             _connectStopwatch.Restart();
+            _stunSentDirect = _stunSentRelay = _stunRecvDirect = _stunRecvRelay = 0;
+            _localCandHost = _localCandSrflx = _localCandRelay = _localCandPrflx = 0;
             var pc_config = new RTCConfiguration
             {
                 iceServers=iceServers
@@ -165,7 +168,7 @@ namespace BrariRia.Net.WebRTC
 
         /// <summary>
         /// Ignored when the answer is empty or Connect has not run; the text is always applied as
-        /// an answer to the local offer.
+        /// an answer to the local offer, and an answer the peer connection rejects is logged as an error.
         /// </summary>
         public void SetRemoteDescrpition(string answer)
         {
@@ -175,7 +178,11 @@ namespace BrariRia.Net.WebRTC
             }
             Logger.Info($"set remote description...");
             var sdpObj = SIPSorcery.Net.SDP.ParseSDPDescription(answer);
-            _pc.SetRemoteDescription(SIPSorcery.SIP.App.SdpType.answer, sdpObj);
+            var result = _pc.SetRemoteDescription(SIPSorcery.SIP.App.SdpType.answer, sdpObj);
+            if (result != SetDescriptionResultEnum.OK)
+            {
+                Logger.Error($"set remote description failed: {result}");
+            }
         }
 
         /// <summary>

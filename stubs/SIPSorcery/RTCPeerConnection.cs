@@ -44,6 +44,12 @@ namespace SIPSorcery.Net
         connected
     }
 
+    public enum SetDescriptionResultEnum
+    {
+        OK,
+        Error
+    }
+
     public enum SDPMediaTypesEnum
     {
         audio,
@@ -173,17 +179,18 @@ namespace SIPSorcery.Net
         }
 
         /// <summary>
-        /// A description without ice-ufrag is refused: nothing changes and nothing is thrown.
+        /// A description without ice-ufrag is refused with Error: nothing changes and nothing is thrown.
         /// </summary>
-        public void SetRemoteDescription(SdpType type, SDP sdp)
+        public SetDescriptionResultEnum SetRemoteDescription(SdpType type, SDP sdp)
         {
             string ufrag = sdp.GetAttribute("ice-ufrag");
             if (ufrag == null)
             {
-                return;
+                return SetDescriptionResultEnum.Error;
             }
             SetSignalingState(type == SdpType.answer ? RTCSignalingState.stable : RTCSignalingState.have_remote_offer);
             _rtpIceChannel.SetRemoteCredentials(ufrag);
+            return SetDescriptionResultEnum.OK;
         }
 
         public void addIceCandidate(RTCIceCandidateInit candidateInit)

@@ -162,15 +162,38 @@ namespace BrariRia.Net.WebRTC.Tests
             Assert.True(Saw("connection failed"));
             Assert.True(Saw("connection closed"));
             Assert.Equal(RTCPeerConnectionState.closed, _connector.PeerConnectionState);
+
+            await _connector.Connect(new List<RTCIceServer>());
+            Assert.True(SpinWait.SpinUntil(() => _connector.IceGatheringState == RTCIceGatheringState.complete, Timeout));
+            Assert.Equal("host=1,srflx=0,relay=0,prflx=0", _connector.LocalCandidateSummary);
+            Assert.Equal("sent-direct=0,sent-relay=0,recv-direct=0,recv-relay=0", _connector.StunCounterSummary);
+        }
+
+        [Fact]
+        public async Task RejectedAnswer_IsLoggedAsErrorAndLeavesTheOfferPending()
+        {
+            var appender = new MemoryAppender();
+            Configurator.InitLogger(NewLog(appender), false, "tag");
+            await _connector.Connect(new List<RTCIceServer>());
+
+            _connector.SetRemoteDescrpition("v=0\r\ns=-\r\n");
+
+            Assert.Equal(RTCSignalingState.have_local_offer, _connector.SignalState);
+            Assert.Contains(appender.GetEvents(), (e) => e.Level == Level.Error);
+        }
+
+        private static ILog NewLog(MemoryAppender appender)
+        {
+            var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
+            BasicConfigurator.Configure(repository, appender);
+            return LogManager.GetLogger(repository.Name, "tests");
         }
 
         [Fact]
         public async Task InitLogger_TagsEveryLineAndShowsDebugOnlyWhenEnabled()
         {
             var appender = new MemoryAppender();
-            var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
-            BasicConfigurator.Configure(repository, appender);
-            ILog log = LogManager.GetLogger(repository.Name, "tests");
+            ILog log = NewLog(appender);
             Configurator.InitLogger(log, false, "tag");
 
             await ConnectToRemote();
