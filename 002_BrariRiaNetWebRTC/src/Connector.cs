@@ -168,7 +168,7 @@ namespace BrariRia.Net.WebRTC
 
         /// <summary>
         /// Ignored when the answer is empty or Connect has not run; the text is always applied as
-        /// an answer to the local offer, and an answer the peer connection rejects is logged as an error.
+        /// an answer to the local offer, and one the peer connection rejects is logged as an error.
         /// </summary>
         public void SetRemoteDescrpition(string answer)
         {

@@ -51,6 +51,13 @@ namespace BrariRia.Net.WebRTC.Tests
             return Encoding.UTF8.GetString(message);
         }
 
+        private static ILog NewLog(MemoryAppender appender)
+        {
+            var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
+            BasicConfigurator.Configure(repository, appender);
+            return LogManager.GetLogger(repository.Name, "tests");
+        }
+
         private async Task ConnectToRemote(Action beforeAnswer = null)
         {
             _connector.OnIceCandidate = _remote.AddIceCandidate;
@@ -180,13 +187,6 @@ namespace BrariRia.Net.WebRTC.Tests
 
             Assert.Equal(RTCSignalingState.have_local_offer, _connector.SignalState);
             Assert.Contains(appender.GetEvents(), (e) => e.Level == Level.Error);
-        }
-
-        private static ILog NewLog(MemoryAppender appender)
-        {
-            var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
-            BasicConfigurator.Configure(repository, appender);
-            return LogManager.GetLogger(repository.Name, "tests");
         }
 
         [Fact]
