@@ -196,13 +196,12 @@ namespace BrariRia.Net.WebRTC
             }
 
             Logger.Info($"set remote ice candidate...");
-            RTCIceCandidateInit int1 = new RTCIceCandidateInit
+            _pc.addIceCandidate(new RTCIceCandidateInit
             {
                 candidate = candidate,
                 sdpMid = mid,
                 sdpMLineIndex = mline_index
-            };
-            _pc.addIceCandidate(int1);
+            });
 
         }
 
@@ -292,13 +291,13 @@ namespace BrariRia.Net.WebRTC
              {
                  Logger.Warn($"ice candidate error: server={ric?.address}:{ric?.port}, detail={description}");
              };
-            _pc.GetRtpChannel().OnControlDataReceived += (int arg1, IPEndPoint arg2, byte[] arg3) =>
+            _pc.GetRtpChannel().OnControlDataReceived += (int _, IPEndPoint remoteEndPoint, byte[] _) =>
             {
-                Logger.Debug($"OnControlDataReceived {arg2.Address}, {arg2.Port}");
+                Logger.Debug($"OnControlDataReceived {remoteEndPoint.Address}, {remoteEndPoint.Port}");
             };
-            _pc.GetRtpChannel().OnRTPDataReceived += (int arg1, IPEndPoint arg2, byte[] arg3) =>
+            _pc.GetRtpChannel().OnRTPDataReceived += (int _, IPEndPoint remoteEndPoint, byte[] _) =>
             {
-                Logger.Debug($"OnRTPDataReceived {arg2.Address}, {arg2.Port}");
+                Logger.Debug($"OnRTPDataReceived {remoteEndPoint.Address}, {remoteEndPoint.Port}");
             };
 
             _pc.GetRtpChannel().OnIceCandidate += (ric) =>
